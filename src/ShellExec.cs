@@ -33,13 +33,12 @@ namespace ShellExec
                             // Remove the environment variable argument from manually parsed command line.
                             arguments = StripFirstArgument(arguments);
                             fileName = System.Environment.ExpandEnvironmentVariables(fileName);
-
-                            if (args[0].Equals("/ea", StringComparison.OrdinalIgnoreCase)) // Expand environment vars in args as well.
-                                arguments = System.Environment.ExpandEnvironmentVariables(arguments);
                         }
 
                         start.FileName = fileName;
                         arguments = StripFirstArgument(arguments);
+                        if (args[0].Equals("/ea", StringComparison.OrdinalIgnoreCase)) // Expand environment vars in args as well.
+                            arguments = System.Environment.ExpandEnvironmentVariables(arguments);
                         if (arguments.Length > 0)
                             start.Arguments = arguments;
                     }
