@@ -29,7 +29,7 @@ namespace ShellExec
                         fileName = args[0];
                         if (args[0].Equals("/ec", StringComparison.OrdinalIgnoreCase) || args[0].Equals("/ea", StringComparison.OrdinalIgnoreCase)) // Expand environment variables
                         {
-                            fileName = args[1];
+                            fileName = args.Length > 1 ? args[1] : "";
                             // Remove the environment variable argument from manually parsed command line.
                             arguments = StripFirstArgument(arguments);
                             fileName = System.Environment.ExpandEnvironmentVariables(fileName);

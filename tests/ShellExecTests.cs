@@ -58,6 +58,7 @@ public class ShellExecTests : IDisposable
     [InlineData("", "ShellExec Syntax")]
     [InlineData("/?", "ShellExec Syntax")]
     [InlineData("nosuchfile", "ShellExec")]
+    [InlineData("/ec", "ShellExec")]
     public void ShowsDialog(string args, string title)
     {
         ShellExec(args);
