@@ -70,8 +70,7 @@ namespace ShellExec
         public static void ShowSyntax()
         {
             System.IO.StreamReader sr = new System.IO.StreamReader(System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(System.Reflection.Assembly.GetExecutingAssembly().GetName().Name + ".Syntax.txt"));
-            string syntax = sr.ReadToEnd().Replace("~", "\t");
-            MessageBox.Show(syntax, "ShellExec Syntax", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(sr.ReadToEnd().Replace("~", "\t"), "ShellExec Syntax", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
     }
 
